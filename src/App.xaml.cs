@@ -240,7 +240,7 @@ namespace SyteLio
       RegistryKey hi = null;
       RegistryKey hi_64 = null;
 
-      string QuavilorSettingsPkg = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Appx\AppxAllUserStore\Staged\SAMSUNGELECTRONICSCoLtd.GalaxySettings_wyx1vj98g3asy";
+      string QuavilorSettingsPkg = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Appx\AppxAllUserStore\Staged\QUAVILORELECTRONICSCoLtd.GalaxySettings_wyx1vj98g3asy";
 
       // PROCESSOR_ARCHITEW6432 is set only for a 32-bit process on 64-bit Windows. In that case
       // the 64-bit registry view is opened so the native key is read rather than the redirected

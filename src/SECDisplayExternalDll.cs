@@ -40,7 +40,7 @@ namespace SyteLio
         }
 
         // Brightness range : 0 ~ 100
-        static void SetBrightness(int brightness)
+        internal static void SetBrightness(int brightness)
         {
             // Values outside 0 to 255 wrap when cast to byte, so callers keep to the 0 to 100
             // range.
