@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 
 namespace LogManagerNameSpace
@@ -43,7 +44,7 @@ namespace LogManagerNameSpace
                 try
                 {
                     Directory.CreateDirectory(Path.GetDirectoryName(logPath));
-                    File.AppendAllText(logPath, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + " " + message + Environment.NewLine);
+                    File.AppendAllText(logPath, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture) + " " + message + Environment.NewLine);
                 }
                 catch (Exception)
                 {
