@@ -88,13 +88,14 @@ namespace SyteLio
     }
 
     /// <summary>
-    /// This is async void, so base.OnSessionEnding runs only after the Bluetooth disconnect
-    /// finishes. Wi-Fi is disconnected after Bluetooth.
+    /// Waits for the Bluetooth disconnect to finish before base.OnSessionEnding runs, so the
+    /// session does not end first and a subscriber's cancel still takes effect. Wi-Fi is
+    /// disconnected after Bluetooth.
     /// </summary>
-    protected override async void OnSessionEnding(SessionEndingCancelEventArgs e)
+    protected override void OnSessionEnding(SessionEndingCancelEventArgs e)
     {
       LogManager.Instance.Log("OnSessionEnding - " + e.ReasonSessionEnding.ToString());
-      await BTConnectionManager.Instance.Disconnect();
+      BTConnectionManager.Instance.Disconnect().Wait();
       WifiConnectionManager.Instance.Disconnect();
       base.OnSessionEnding(e);
     }
@@ -110,6 +111,7 @@ namespace SyteLio
         if (localAppDataValue != null)
         {
           localAppData = localAppDataValue.GetValue("Local AppData") as string;
+          localAppDataValue.Close();
         }
 
         // The profile counts as ready only once the Local AppData shell folder resolves to a path
@@ -128,6 +130,10 @@ namespace SyteLio
       }
       catch (Exception)
       {
+        // An unreadable profile key is polled again like a profile that is not ready yet.
+        timer = new Timer(500);
+        timer.Elapsed += Timer_Elapsed;
+        timer.Start();
       }
       base.OnStartup(e);
     }
@@ -147,6 +153,7 @@ namespace SyteLio
         if (localAppDataValue != null)
         {
           localAppData = localAppDataValue.GetValue("Local AppData") as string;
+          localAppDataValue.Close();
         }
 
         if (string.IsNullOrEmpty(localAppData) || !localAppData.Contains("AppData"))
@@ -161,6 +168,8 @@ namespace SyteLio
       }
       catch (Exception)
       {
+        // The poll timer is still running, so the next tick checks again.
+        return;
       }
       // This runs on a timer thread-pool thread, not the UI thread, when startup was deferred.
       StartAgent();
@@ -302,6 +311,7 @@ namespace SyteLio
         if (regKey != null)
         {
           object value = regKey.GetValue("ImageState");
+          regKey.Close();
           if (value != null)
           {
             string imageStateValue = (string)value;

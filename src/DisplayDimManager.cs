@@ -200,6 +200,19 @@ namespace SyteLio
                 else
                 {
                     IsMonitorOn = false;
+                    // StopTimer clears the flag, so a dimmed panel is restored first; no later
+                    // timer event would undim it.
+                    if (bDimming)
+                    {
+                        try
+                        {
+                            SECDisplayExternalDll.PanelDimming(false);
+                        }
+                        catch (Exception ex)
+                        {
+                            LogManagerNameSpace.LogManager.Instance.Log("DisplayDimManager IsMonitorOnChanged - Dimming Off exception : " + ex.Message);
+                        }
+                    }
                     StopTimer();
                 }
             }
@@ -384,7 +397,7 @@ namespace SyteLio
         }
 
         /// <summary>
-        /// Like StopTimer, this clears bDimming without calling PanelDimming.
+        /// Like StopTimer, this restores a dimmed panel when it clears bDimming.
         /// </summary>
         public void ResetTimer()
         {
@@ -392,6 +405,14 @@ namespace SyteLio
             if (bDimming)
             {
                 bDimming = false;
+                try
+                {
+                    SECDisplayExternalDll.PanelDimming(bDimming);
+                }
+                catch (Exception ex)
+                {
+                    LogManagerNameSpace.LogManager.Instance.Log("DisplayDimManager - ResetTimer - Dimming Off exception : " + ex.Message);
+                }
             }
 
             if(DimIntervalTimer.Enabled)
@@ -514,6 +535,7 @@ namespace SyteLio
             SoftwareBitmap backBuffer = null;
             FaceDetector faceDetector = null;
             IList<DetectedFace> faces = null;
+            IRandomAccessStream stream = null;
 
             /* Check any of Rear or Cam application is runnig */
             LowLightEnv = await IsRearCameraRun();
@@ -533,6 +555,7 @@ namespace SyteLio
 
             if (frontDevinfocol == null || (0 == frontDevinfocol.Count))
             {
+                frontCam.Dispose();
                 return false;
             }
 
@@ -554,7 +577,15 @@ namespace SyteLio
             // Video only, so no audio device is opened.
             frontCamInitSetting.StreamingCaptureMode = StreamingCaptureMode.Video;
             frontCamInitSetting.MediaCategory = MediaCategory.Other;
-            await frontCam.InitializeAsync(frontCamInitSetting);
+            try
+            {
+                await frontCam.InitializeAsync(frontCamInitSetting);
+            }
+            catch (Exception)
+            {
+                frontCam.Dispose();
+                throw;
+            }
 
             LogManagerNameSpace.LogManager.Instance.Log(" DisplayDimManager - FrontCameraFaceDetect - Use Default Resolution");
             frontCam.VideoDeviceController.PrimaryUse = CaptureUse.Photo;
@@ -655,7 +686,7 @@ namespace SyteLio
                         /*create File in the folder*/
                         StorageFile file = await folder.CreateFileAsync("PreviewFrame.jpg", CreationCollisionOption.ReplaceExisting);
                         /* Open the file stream */
-                        IRandomAccessStream stream = await file.OpenAsync(FileAccessMode.ReadWrite);
+                        stream = await file.OpenAsync(FileAccessMode.ReadWrite);
                         /* encode the captured frame to the jpg format in file stream */
                         BitmapEncoder encoder = await BitmapEncoder.CreateAsync(BitmapEncoder.JpegEncoderId, stream);
                         encoder.SetSoftwareBitmap(photo.Frame.SoftwareBitmap);
@@ -709,6 +740,8 @@ namespace SyteLio
                 catch (Exception ex)
                 {
                     LogManagerNameSpace.LogManager.Instance.Log("DisplayDimManager - Orientation - Exception = "+ex.Message);
+                    if (stream != null)
+                        stream.Dispose();
                 }
 
                 /* Find face in the frame */
@@ -763,7 +796,7 @@ namespace SyteLio
         /// <summary>
         /// Returns true only when preparing or taking a capture throws, which is taken to mean
         /// another application holds the camera. No devices gives false. Exceptions from
-        /// InitializeAsync are not caught here.
+        /// InitializeAsync are passed on to the caller.
         /// </summary>
         async private Task<bool> IsRearCameraRun()
         {
@@ -783,7 +816,10 @@ namespace SyteLio
             rearDevinfocol = await DeviceInformation.FindAllAsync(DeviceClass.VideoCapture);
 
             if (rearDevinfocol == null || (0 == rearDevinfocol.Count))
+            {
+                rearCam.Dispose();
                 return false;
+            }
 
             foreach (DeviceInformation devInfo in rearDevinfocol)
             {
@@ -802,7 +838,15 @@ namespace SyteLio
             rearCamInitSetting.PhotoCaptureSource = PhotoCaptureSource.VideoPreview; ;
             rearCamInitSetting.StreamingCaptureMode = StreamingCaptureMode.Video;
             rearCamInitSetting.MediaCategory = MediaCategory.Other;
-            await rearCam.InitializeAsync(rearCamInitSetting);
+            try
+            {
+                await rearCam.InitializeAsync(rearCamInitSetting);
+            }
+            catch (Exception)
+            {
+                rearCam.Dispose();
+                throw;
+            }
 
 
             rearCam.VideoDeviceController.PrimaryUse = CaptureUse.Photo;
