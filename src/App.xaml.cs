@@ -215,7 +215,7 @@ namespace SyteLio
         TemperatureRegMonitor.Instance.Start();
 
         if (FunctionManager.Instance.NeedScreenSaverManager)
-        ScreenSaverManager.Instance.SetScrennSaverTime();
+        ScreenSaverManager.Instance.SetScreenSaverTime();
 
         if (FunctionManager.Instance.NeedNFCMonitor)
         {

@@ -158,7 +158,7 @@ namespace SyteLio
                 // The notification is armed before the wait is registered. With fAsynchronous true
                 // it signals the event once and then must be re-armed, which
                 // DimOptRegChangedCallback does after every change.
-                SetDimOptRegNotyfy();
+                SetDimOptRegNotify();
                 // A timeout of -1 waits forever, and executeOnlyOnce false runs the callback on
                 // every signal of the auto-reset event.
                 DimOptionEvtHandle = ThreadPool.RegisterWaitForSingleObject(DimOptionEvt, DimOptRegChangedCallback, "DimOptChanged", -1, false);
@@ -475,7 +475,7 @@ namespace SyteLio
 
                 // Re-arms the one-shot registry notification. Without it only the first settings
                 // change would be seen.
-                SetDimOptRegNotyfy();
+                SetDimOptRegNotify();
             }
             catch (Exception e)
             {
@@ -483,18 +483,18 @@ namespace SyteLio
             }
         }
 
-        void SetDimOptRegNotyfy()
+        void SetDimOptRegNotify()
         {
             try
             {
                 // Filter 4 is REG_NOTIFY_CHANGE_LAST_SET, so only value writes on this key signal,
                 // not subkey changes, since watchSubtree is false.
                 RegNotifyChangeKeyValue(DimOptionRegKey.Handle, false, 4, DimOptionEvt.SafeWaitHandle, true);
-                LogManagerNameSpace.LogManager.Instance.Log("DisplayDimManager - Start SetDimOptRegNotyfy");
+                LogManagerNameSpace.LogManager.Instance.Log("DisplayDimManager - Start SetDimOptRegNotify");
             }
             catch(Exception e)
             {
-                LogManagerNameSpace.LogManager.Instance.Log("DisplayDimManager - SetDimOptRegNotyfy Excpetion = " + e.Message);
+                LogManagerNameSpace.LogManager.Instance.Log("DisplayDimManager - SetDimOptRegNotify Excpetion = " + e.Message);
             }
         }
 
@@ -529,7 +529,7 @@ namespace SyteLio
             DeviceInformationCollection frontDevinfocol = null;
             MediaCaptureWPF.CapturePreview frontCamPreview = null;
             MediaCaptureInitializationSettings frontCamInitSetting = null;
-            LowLagPhotoCapture phototCapture = null;
+            LowLagPhotoCapture photoCapture = null;
             CapturedPhoto photo = null;
 
             SoftwareBitmap backBuffer = null;
@@ -597,7 +597,7 @@ namespace SyteLio
                     ImageEncodingProperties property =
                            ImageEncodingProperties.CreateUncompressed(MediaPixelFormat.Bgra8);
 
-                    phototCapture = await frontCam.PrepareLowLagPhotoCaptureAsync(property);
+                    photoCapture = await frontCam.PrepareLowLagPhotoCaptureAsync(property);
                     /* Starting the preview stream */
                     frontCamPreview = new MediaCaptureWPF.CapturePreview(frontCam);
                     await frontCamPreview.StartAsync();
@@ -609,7 +609,7 @@ namespace SyteLio
                         bCamInitialized = true;
                     }
 
-                    photo = await phototCapture.CaptureAsync();
+                    photo = await photoCapture.CaptureAsync();
                     property = null;
                 }
                 catch (Exception ex)
@@ -624,12 +624,12 @@ namespace SyteLio
                 frontCamInitSetting = null;
                 frontDevinfocol = null;
 
-                if (phototCapture != null)
+                if (photoCapture != null)
                 {
                     // FinishAsync is called only after a successful capture.
                     if(photo != null)
-                        await phototCapture.FinishAsync();
-                    phototCapture = null;
+                        await photoCapture.FinishAsync();
+                    photoCapture = null;
                 }
 
                 if (frontCamPreview != null)
@@ -805,7 +805,7 @@ namespace SyteLio
             DeviceInformationCollection rearDevinfocol = null;
             MediaCaptureWPF.CapturePreview rearCamPreview = null;
             MediaCaptureInitializationSettings rearCamInitSetting = null;
-            LowLagPhotoCapture phototCapture = null;
+            LowLagPhotoCapture photoCapture = null;
             bool LowLightEnv = false;
             CapturedPhoto photo = null;
 
@@ -835,7 +835,7 @@ namespace SyteLio
 
             }
 
-            rearCamInitSetting.PhotoCaptureSource = PhotoCaptureSource.VideoPreview; ;
+            rearCamInitSetting.PhotoCaptureSource = PhotoCaptureSource.VideoPreview;
             rearCamInitSetting.StreamingCaptureMode = StreamingCaptureMode.Video;
             rearCamInitSetting.MediaCategory = MediaCategory.Other;
             try
@@ -858,12 +858,12 @@ namespace SyteLio
                     ImageEncodingProperties property =
                            ImageEncodingProperties.CreateUncompressed(MediaPixelFormat.Bgra8);
 
-                    phototCapture = await rearCam.PrepareLowLagPhotoCaptureAsync(property);
+                    photoCapture = await rearCam.PrepareLowLagPhotoCaptureAsync(property);
                     /* Starting the preview stream */
                     rearCamPreview = new MediaCaptureWPF.CapturePreview(rearCam);
                     await rearCamPreview.StartAsync();
 
-                    photo = await phototCapture.CaptureAsync();
+                    photo = await photoCapture.CaptureAsync();
                     property = null;
                 }
                 catch (Exception ex)
@@ -878,11 +878,11 @@ namespace SyteLio
                 rearDevinfocol = null;
                 rearCamInitSetting = null;
 
-                if (phototCapture != null)
+                if (photoCapture != null)
                 {
                     if(photo!=null)
-                        await phototCapture.FinishAsync();
-                    phototCapture = null;
+                        await photoCapture.FinishAsync();
+                    photoCapture = null;
                 }
 
                 if (rearCamPreview != null)

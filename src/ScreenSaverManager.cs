@@ -29,7 +29,7 @@ namespace SyteLio
         /// <summary>
         /// Time is in minutes; without a Time above 0 Windows' own setting is left as it is.
         /// </summary>
-        public void SetScrennSaverTime()
+        public void SetScreenSaverTime()
         {
             try
             {
@@ -39,17 +39,17 @@ namespace SyteLio
                     if (value is int minutes && minutes > 0)
                     {
                         bool bResult = SystemParametersInfo(SPI_SETSCREENSAVETIMEOUT, (uint)(minutes * 60), IntPtr.Zero, SPIF_UPDATEINIFILE | SPIF_SENDCHANGE);
-                        LogManager.Instance.Log("ScreenSaverManager - SetScrennSaverTime " + minutes + " min, result = " + bResult);
+                        LogManager.Instance.Log("ScreenSaverManager - SetScreenSaverTime " + minutes + " min, result = " + bResult);
                     }
                     else
                     {
-                        LogManager.Instance.Log("ScreenSaverManager - SetScrennSaverTime - no Time set, Windows setting kept");
+                        LogManager.Instance.Log("ScreenSaverManager - SetScreenSaverTime - no Time set, Windows setting kept");
                     }
                 }
             }
             catch (Exception ex)
             {
-                LogManager.Instance.Log("ScreenSaverManager - SetScrennSaverTime exception = " + ex.Message);
+                LogManager.Instance.Log("ScreenSaverManager - SetScreenSaverTime exception = " + ex.Message);
             }
         }
     }
