@@ -22,7 +22,7 @@ namespace SyteLio
   /// </summary>
   public partial class App : Application
   {
-    private Timer timer = null;
+    private Timer profileTimer = null;
     private Timer Dimtimer = null;
     private Timer QuavilorSettingTimer = null;
     private int DimCount = 0;
@@ -107,11 +107,11 @@ namespace SyteLio
         string keyName = @"Software\Microsoft\Windows\CurrentVersion\Explorer\Shell Folders";
         string localAppData = string.Empty;
         RegistryKey hkcu = Registry.CurrentUser;
-        RegistryKey localAppDataValue = hkcu.OpenSubKey(keyName);
-        if (localAppDataValue != null)
+        RegistryKey shellFoldersKey = hkcu.OpenSubKey(keyName);
+        if (shellFoldersKey != null)
         {
-          localAppData = localAppDataValue.GetValue("Local AppData") as string;
-          localAppDataValue.Close();
+          localAppData = shellFoldersKey.GetValue("Local AppData") as string;
+          shellFoldersKey.Close();
         }
 
         // The profile counts as ready only once the Local AppData shell folder resolves to a path
@@ -119,9 +119,9 @@ namespace SyteLio
         // nothing runs against a half-built profile.
         if (string.IsNullOrEmpty(localAppData) || !localAppData.Contains("AppData"))
         {
-          timer = new Timer(500);
-          timer.Elapsed += Timer_Elapsed;
-          timer.Start();
+          profileTimer = new Timer(500);
+          profileTimer.Elapsed += ProfileTimer_Elapsed;
+          profileTimer.Start();
         }
         else
         {
@@ -131,9 +131,9 @@ namespace SyteLio
       catch (Exception)
       {
         // An unreadable profile key is polled again like a profile that is not ready yet.
-        timer = new Timer(500);
-        timer.Elapsed += Timer_Elapsed;
-        timer.Start();
+        profileTimer = new Timer(500);
+        profileTimer.Elapsed += ProfileTimer_Elapsed;
+        profileTimer.Start();
       }
       base.OnStartup(e);
     }
@@ -142,18 +142,18 @@ namespace SyteLio
     /// Repeats the OnStartup profile check on each 500 ms tick. A tick that finds the path missing
     /// or without "AppData" returns early and waits for the next one.
     /// </summary>
-    private void Timer_Elapsed(object sender, ElapsedEventArgs e)
+    private void ProfileTimer_Elapsed(object sender, ElapsedEventArgs e)
     {
       try
       {
         string keyName = @"Software\Microsoft\Windows\CurrentVersion\Explorer\Shell Folders";
         string localAppData = string.Empty;
         RegistryKey hkcu = Registry.CurrentUser;
-        RegistryKey localAppDataValue = hkcu.OpenSubKey(keyName);
-        if (localAppDataValue != null)
+        RegistryKey shellFoldersKey = hkcu.OpenSubKey(keyName);
+        if (shellFoldersKey != null)
         {
-          localAppData = localAppDataValue.GetValue("Local AppData") as string;
-          localAppDataValue.Close();
+          localAppData = shellFoldersKey.GetValue("Local AppData") as string;
+          shellFoldersKey.Close();
         }
 
         if (string.IsNullOrEmpty(localAppData) || !localAppData.Contains("AppData"))
@@ -162,9 +162,9 @@ namespace SyteLio
         }
         // The poll timer is stopped only after the path check passes, so it keeps firing until the
         // profile is ready.
-        timer.Stop();
-        timer.Close();
-        timer.Dispose();
+        profileTimer.Stop();
+        profileTimer.Close();
+        profileTimer.Dispose();
       }
       catch (Exception)
       {
@@ -246,8 +246,8 @@ namespace SyteLio
 
       bool isQuavilorSetting = false;
 
-      RegistryKey hi = null;
-      RegistryKey hi_64 = null;
+      RegistryKey hklm = null;
+      RegistryKey settingsPkgKey = null;
 
       string QuavilorSettingsPkg = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Appx\AppxAllUserStore\Staged\QUAVILORELECTRONICSCoLtd.GalaxySettings_wyx1vj98g3asy";
 
@@ -255,11 +255,11 @@ namespace SyteLio
       // the 64-bit registry view is opened so the native key is read rather than the redirected
       // one.
       bool isWOW64 = !string.IsNullOrEmpty(Environment.GetEnvironmentVariable("PROCESSOR_ARCHITEW6432"));
-      hi = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, (isWOW64 ? RegistryView.Registry64 : RegistryView.Registry32));
-      hi_64 = hi.OpenSubKey(QuavilorSettingsPkg);
+      hklm = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, (isWOW64 ? RegistryView.Registry64 : RegistryView.Registry32));
+      settingsPkgKey = hklm.OpenSubKey(QuavilorSettingsPkg);
 
       // A staged entry for all users in the machine registry counts as installed.
-      if (hi_64 != null)
+      if (settingsPkgKey != null)
       {
         isQuavilorSetting = true;
         LogManager.Instance.Log("QuavilorSettingTimer_Elapsed - Galaxy Settings Found in Registry");
@@ -288,16 +288,16 @@ namespace SyteLio
       }
 
       // Both registry handles are released after the checks, whichever path was taken.
-      if (hi != null)
+      if (hklm != null)
       {
-        hi.Close();
-        hi.Dispose();
+        hklm.Close();
+        hklm.Dispose();
       }
 
-      if (hi_64 != null)
+      if (settingsPkgKey != null)
       {
-        hi_64.Close();
-        hi_64.Dispose();
+        settingsPkgKey.Close();
+        settingsPkgKey.Dispose();
       }
     }
 
