@@ -105,8 +105,8 @@ namespace SyteLio
                 LogManagerNameSpace.LogManager.Instance.Log("DisplayDimManager - Start");
 
                 String UserKeyStr = @"Quavilor\QuavilorSettings\DimmingOption";
-                bool IsOS64Bit = !String.IsNullOrEmpty(Environment.GetEnvironmentVariable("PROCESSOR_ARCHITEW6432"));
-                CurUserKey = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, IsOS64Bit ? RegistryView.Registry64 : RegistryView.Registry32);
+                bool IsWOW64 = !String.IsNullOrEmpty(Environment.GetEnvironmentVariable("PROCESSOR_ARCHITEW6432"));
+                CurUserKey = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, IsWOW64 ? RegistryView.Registry64 : RegistryView.Registry32);
                 DimOptionRegKey = CurUserKey.OpenSubKey(UserKeyStr, true);
                 if (DimOptionRegKey == null)
                 {
@@ -272,20 +272,20 @@ namespace SyteLio
 
         private void OnDimmingTimedEvent(Object source, ElapsedEventArgs e)
         {
-            uint IdleTime =  0;
+            uint LastInputTime = 0;
             var monitorCnt = DisplayInfo.Instance.GetMonitorCount();
 
             // With more than one monitor, the last input time comes from WindowsSystemHook, which
             // Start started.
             if (monitorCnt == 1)
             {
-                IdleTime = UserActivityMonitor.Instance.GetLastInputTime();
+                LastInputTime = UserActivityMonitor.Instance.GetLastInputTime();
                 if (!bDimming)
                     LogManagerNameSpace.LogManager.Instance.Log("DisplayDimManager - Single monitor");
             }
             else
             {
-                IdleTime = WindowsSystemHook.Instance.GetLastInputTimeOnInternalDisplay();
+                LastInputTime = WindowsSystemHook.Instance.GetLastInputTimeOnInternalDisplay();
                 if (!bDimming)
                     LogManagerNameSpace.LogManager.Instance.Log("DisplayDimManager - Multi monitor");
             }
@@ -296,7 +296,7 @@ namespace SyteLio
             // interval old, less 500 ms of slack for a timer that fires slightly early. The uint
             // subtraction also gives the right elapsed time across the tick count wrap.
             if (((CurrentTime - PowerRequiredMonitor.Instance.GetPowerInfo(CurrentTime)) > (DimmingIntervalTime - 500)) &&
-                 ((CurrentTime - IdleTime) > (DimmingIntervalTime - 500)))
+                 ((CurrentTime - LastInputTime) > (DimmingIntervalTime - 500)))
             {
                 if (!bDimming)
                 {
@@ -377,14 +377,14 @@ namespace SyteLio
                     // The screen is not dimmed and is not yet idle long enough, so the timer is
                     // re-armed for the remaining time. For example, 300000 − 250000 gives 50000
                     // ms.
-                    uint nextIdleTime = CurrentTime - IdleTime;
+                    uint IdleTime = CurrentTime - LastInputTime;
 
                     if (DimIntervalTimer.Enabled)
                         DimIntervalTimer.Stop();
 
                     DimIntervalTimer.AutoReset = true;
-                    if ((nextIdleTime >= 0) && ((DimmingIntervalTime - nextIdleTime) > 0))
-                        DimIntervalTimer.Interval = (DimmingIntervalTime - nextIdleTime);
+                    if ((IdleTime >= 0) && ((DimmingIntervalTime - IdleTime) > 0))
+                        DimIntervalTimer.Interval = (DimmingIntervalTime - IdleTime);
                     else
                         DimIntervalTimer.Interval = 1000;
                     DimIntervalTimer.AutoReset = false;                    
@@ -523,7 +523,7 @@ namespace SyteLio
         /// </summary>
         async private Task<bool> FrontCameraFaceDetect()
         {
-            bool LowLightEnv = false;
+            bool faceDetected = false;
 
             MediaCapture     frontCam = null;
             DeviceInformationCollection frontDevinfocol = null;
@@ -538,10 +538,9 @@ namespace SyteLio
             IRandomAccessStream stream = null;
 
             /* Check any of Rear or Cam application is runnig */
-            LowLightEnv = await IsRearCameraRun();
             // If the rear camera could not capture, detection is skipped and false is returned, so
             // the screen dims without a front check.
-            if (LowLightEnv)
+            if (await IsRearCameraRun())
             {
                 LogManagerNameSpace.LogManager.Instance.Log(" DisplayDimManager - Rear Camera App Running");
                 return false;
@@ -616,7 +615,7 @@ namespace SyteLio
                 {
                     LogManagerNameSpace.LogManager.Instance.Log(" DisplayDimManager - Front Camera App Running");
                     LogManagerNameSpace.LogManager.Instance.Log(" DisplayDimManager - FrontCameraFaceDetected exception : " + ex.Message);
-                    LowLightEnv = false;
+                    faceDetected = false;
                 }
             }
             finally
@@ -751,9 +750,9 @@ namespace SyteLio
 
                 // Returns true when at least one face is found.
                 if (faces.Count > 0)
-                    LowLightEnv = true;
+                    faceDetected = true;
                 else
-                    LowLightEnv = false;
+                    faceDetected = false;
 
                 photo = null;
                 if (backBuffer != null)
@@ -769,7 +768,7 @@ namespace SyteLio
                 System.GC.WaitForFullGCComplete();
             }
 
-            return LowLightEnv;
+            return faceDetected;
         }
 
         /// <summary>
@@ -781,13 +780,13 @@ namespace SyteLio
         {
             switch (displayOrientation)
             {
-                case (0):
+                case 0:
                     return BitmapRotation.None;
-                case (90):
+                case 90:
                     return BitmapRotation.Clockwise270Degrees;
-                case (180):
+                case 180:
                     return BitmapRotation.Clockwise180Degrees;
-                case (270):
+                case 270:
                     return BitmapRotation.Clockwise90Degrees;
             }
             return BitmapRotation.None;
@@ -806,7 +805,7 @@ namespace SyteLio
             MediaCaptureWPF.CapturePreview rearCamPreview = null;
             MediaCaptureInitializationSettings rearCamInitSetting = null;
             LowLagPhotoCapture photoCapture = null;
-            bool LowLightEnv = false;
+            bool cameraRunning = false;
             CapturedPhoto photo = null;
 
             rearCam = new MediaCapture();
@@ -870,7 +869,7 @@ namespace SyteLio
                 {
                     LogManagerNameSpace.LogManager.Instance.Log(" DisplayDimManager - Rear Camera Running");
                     LogManagerNameSpace.LogManager.Instance.Log(" DisplayDimManager - IsRearCameraRun exception : " + ex.Message);
-                    LowLightEnv = true;
+                    cameraRunning = true;
                 }
             }
             finally
@@ -903,7 +902,7 @@ namespace SyteLio
                 System.GC.Collect();
                 System.GC.WaitForFullGCComplete();
             }
-            return LowLightEnv;
+            return cameraRunning;
         }
 
 

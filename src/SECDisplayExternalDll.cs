@@ -10,7 +10,7 @@ namespace SyteLio
         /// Holds the brightness saved at the last dimming; it starts at 0, so undimming with
         /// nothing saved restores the current level.
         /// </summary>
-        static int currentBrightness = 0;
+        static int savedBrightness = 0;
 
         internal static void PanelDimming(bool DimmingOn)
         {
@@ -19,10 +19,10 @@ namespace SyteLio
             if (DimmingOn)
             {
                 // Saves the level read before dimming so that undimming can restore it.
-                currentBrightness = GetBrightness();
+                savedBrightness = GetBrightness();
                 // Lowers to a tenth of the saved level with integer truncation, e.g. 45 becomes 4
                 // and anything below 10 becomes 0.
-                IntelGfxExtendHelper.Instance.SetBrightness((int)(currentBrightness * 0.1), false);
+                IntelGfxExtendHelper.Instance.SetBrightness((int)(savedBrightness * 0.1), false);
                 IntelGfxExtendHelper.Instance.PSREnable(false);
             }
             else
@@ -30,11 +30,11 @@ namespace SyteLio
                 var level = GetBrightness();
                 // Restores the larger of the level saved before dimming and the current level, so
                 // a brightness the user raised while dimmed is kept rather than undone.
-                if (currentBrightness < level) currentBrightness = level;
-                IntelGfxExtendHelper.Instance.SetBrightness(currentBrightness, false);
+                if (savedBrightness < level) savedBrightness = level;
+                IntelGfxExtendHelper.Instance.SetBrightness(savedBrightness, false);
                 // Panel self-refresh is turned back on only when the restored level is above 40;
                 // at 40 or below it stays off.
-                if (currentBrightness > 40) IntelGfxExtendHelper.Instance.PSREnable(true);
+                if (savedBrightness > 40) IntelGfxExtendHelper.Instance.PSREnable(true);
                 else IntelGfxExtendHelper.Instance.PSREnable(false);
             }
         }
@@ -89,22 +89,21 @@ namespace SyteLio
         public static bool SPanelDimming(bool bDimming)
         {
             IOControlHelper helper = new IOControlHelper();
-            uint IOCTL_UNKNOWN_CALL;
-            string sKSPath = @"\\.\ACPI#SAM0101#1#{9c8804d7-4bbb-4cbf-8e9a-658c9aa622c2}";
+            uint ioctlCode;
+            string devicePath = @"\\.\ACPI#SAM0101#1#{9c8804d7-4bbb-4cbf-8e9a-658c9aa622c2}";
             if (bDimming)
             {
                 // Function code 0xC turns dimming on and 0xD turns it off, both on device type
                 // 0x8446.
-                IOCTL_UNKNOWN_CALL = helper.CTL_CODE(0x8446, 0xC, 0, 0);
+                ioctlCode = helper.CTL_CODE(0x8446, 0xC, 0, 0);
             }
             else
             {
-                IOCTL_UNKNOWN_CALL = helper.CTL_CODE(0x8446, 0xD, 0, 0);
+                ioctlCode = helper.CTL_CODE(0x8446, 0xD, 0, 0);
             }
 
 
-            bool bResult = helper.SendData(sKSPath, IOCTL_UNKNOWN_CALL, 0);
-            return bResult;
+            return helper.SendData(devicePath, ioctlCode, 0);
         }
     }
 }
