@@ -5,7 +5,7 @@ using System.Runtime.Serialization;
 // Description  : Used to Send and Receive JSON messages of Bluetooth.
 ///--------------------------------------------------------------------------
 
-//Namespace Name : QuavilorSystemManger
+//Namespace Name : SyteLio
 namespace SyteLio
 {
 	/// <summary>

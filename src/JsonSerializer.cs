@@ -5,11 +5,11 @@ using System.Runtime.Serialization.Json;
 using System.Text;
 
 ///--------------------------------------------------------------------------
-// File Name    : JSON.cs
+// File Name    : JsonSerializer.cs
 // Description  : JSON Serialization/Deserialization operations is handled in this file.
 ///--------------------------------------------------------------------------
 
-// Namespace Name : QuavilorSystemManger
+// Namespace Name : SyteLio
 namespace SyteLio
 {
 	/// <summary>
